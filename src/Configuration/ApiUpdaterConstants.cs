@@ -1,0 +1,6 @@
+namespace APIUpdater.Framework.Configuration;
+
+public struct ApiUpdaterConstants
+{
+    public const string ApiUpdaterConfigurationCacheFolderName = "APIUpdater/ConfigurationCache";
+}

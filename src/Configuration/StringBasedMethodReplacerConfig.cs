@@ -1,0 +1,40 @@
+using System;
+
+namespace APIUpdater.Framework.Configuration
+{
+    /// <summary>
+    /// Rewrites a member so it calls a generic version with one type argument "T" and an empty
+    /// parameter list.
+    /// </summary>
+    public class StringBasedMethodReplacerConfig : UpdateStepConfig<MemberReferenceSpec>
+    {
+        public StringBasedMethodReplacerConfig(string source, string targetNamespace = "") : base(source)
+        {
+            // Stored but not used by Updated.
+            TargetNamespace = targetNamespace;
+        }
+
+        public override T Accept<T>(IUpdateStepConfigVisitor<T> visitor)
+        {
+            return visitor.Visit(this);
+        }
+
+        public string TargetNamespace { get; private set; }
+        public override IEntityReference Updated
+        {
+            get
+            {
+                var declaringType = Source.DeclaringType;
+
+                var computedGenericArgs = new[] {"T"};
+
+                var parameterTypeReferenceSpecs = Array.Empty<TypeReferenceSpec>();
+                // The declaring type, name and element type are kept; only the generic and
+                // parameter parts change.
+                var updated = new MemberReferenceSpec(declaringType, Source.MemberName, Source.ElementType, true, parameterTypeReferenceSpecs);
+                updated.GenericArguments = computedGenericArgs;
+                return updated;
+            }
+        }
+    }
+}
