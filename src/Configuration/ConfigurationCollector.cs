@@ -134,7 +134,7 @@ namespace APIUpdater.Framework.Configuration
                     : nonQualifiedOldTypeName + "." + entity.Name;
 
                 // At this phase we're ignoring rename operations...
-                var typeDefinition = (TypeDefinition)entity;
+                var typeDefinition = (TypeDefinition)(object)entity;
 
                 // The name returned, when any, is the defining assembly's own short name, not the
                 // text from the attribute.

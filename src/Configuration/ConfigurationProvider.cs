@@ -9,7 +9,7 @@ namespace APIUpdater.Framework.Configuration
     /// Groups update rules by their concrete config type and can narrow them all to one updater
     /// kind; rules are merged with Add before Target is set, never after.
     /// </summary>
-    public class ConfigurationProvider
+    public class ConfigurationProvider : IConfigurationProvider
     {
         private APIUpdaterType target = APIUpdaterType.All;
 
@@ -61,6 +61,17 @@ namespace APIUpdater.Framework.Configuration
         public IList<MoveToNamespaceConfig> MoveToNamespace { get; private set; }
 
         public IList<IUpdateStepConfig> All { get; private set; }
+
+        IEnumerable<PropertyGetReplacementConfig> IConfigurationProvider.PropertiesToReplace => PropertiesToReplace;
+        IEnumerable<StringBasedMethodReplacerConfig> IConfigurationProvider.StringBasedMethodsToReplace => StringBasedMethodsToReplace;
+        IEnumerable<TypeReferenceUpdateConfig> IConfigurationProvider.TypesToReplace => TypesToReplace;
+        IEnumerable<MemberReferenceReplacementConfig> IConfigurationProvider.MemberReferencesToReplace => MemberReferencesToReplace;
+        IEnumerable<MethodRetargetConfig> IConfigurationProvider.MethodRetargets => MethodRetargets;
+        IEnumerable<MemberReferenceRemoverConfig> IConfigurationProvider.MemberReferencesToRemove => MemberReferencesToRemove;
+        IEnumerable<ImplicitlyConvertibleMemberTypeChangeConfig> IConfigurationProvider.ImplicitlyConvertibleMemberTypesToChange => ImplicitlyConvertibleMemberTypesToChange;
+        IEnumerable<MethodSignatureChangeConfig> IConfigurationProvider.MethodSignatureChanges => MethodSignatureChanges;
+        IEnumerable<MoveToNamespaceConfig> IConfigurationProvider.MoveToNamespace => MoveToNamespace;
+        IEnumerable<IUpdateStepConfig> IConfigurationProvider.All => All;
 
         /// <summary>
         /// Appends every list of the other provider, including All, so duplicates are kept as they

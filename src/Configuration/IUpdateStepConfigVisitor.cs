@@ -15,5 +15,6 @@ namespace APIUpdater.Framework.Configuration
 		T Visit(MethodSignatureChangeConfig msc);
 		T Visit(MoveToNamespaceConfig mtn);
 		T Visit(AssemblyReferenceUpdateConfig arc);
+		T Visit(PropertyCasing pc);
 	}
 }

@@ -16,9 +16,9 @@ namespace APIUpdater.Framework.Configuration
                 // Only the first character is uppercased, using the current culture; the rest is
                 // kept, e.g. "enabled" becomes "Enabled". An empty member name throws here.
                 string upper = char.ToUpper(Source.MemberName[0]) + Source.MemberName.Substring(1);
-                // The renamed spec keeps the declaring type and element type and passes false and
-                // no strings.
-                return new MemberReferenceSpec(Source.DeclaringType, upper, Source.ElementType, false, new string[0]);
+                // The renamed spec keeps the declaring type and element type, and takes no
+                // parameters.
+                return new MemberReferenceSpec(Source.DeclaringType, upper, Source.ElementType, false, new TypeReferenceSpec[0]);
             }
         }
 

@@ -5,7 +5,7 @@ namespace APIUpdater.Framework.Configuration
     /// </summary>
     public abstract class UpdateStepConfig
     {
-        protected UpdateStepConfig(string source, APIUpdaterType updaterType) : this(MemberReferenceParser.Parse(source), updaterType)
+        protected UpdateStepConfig(string source, APIUpdaterType updaterType) : this(ReferenceParser.ParseMember(source), updaterType)
         {
         }
 

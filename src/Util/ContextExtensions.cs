@@ -1,7 +1,6 @@
 using Mono.Cecil.Cil;
 using Mono.Cecil;
 using Unity.Cecil.Visitor;
-using Unity.Cecil.Awesome;
 
 namespace APIUpdater.Framework.Util
 {

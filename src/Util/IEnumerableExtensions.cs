@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Unity.Cecil.Awesome;
 using APIUpdater.Framework.Configuration;
 using System.Diagnostics;
 

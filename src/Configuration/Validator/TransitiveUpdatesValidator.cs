@@ -56,7 +56,7 @@ namespace APIUpdater.Framework.Configuration.Validator
 			var memberRef = (MemberReferenceSpec) second.UntypedSource;
 			var declaring = memberRef.DeclaringType;
 			// Entries that force an extra update round are allowed to chain.
-			if (first.ForceUpdateRound || !declaring.Matches(first.Updated))
+			if (first.ForceUpdateRound || !((IEntityReference)declaring).Matches(first.Updated))
 				return;
 
 			ReportTransitiveUpdateDetected(first, second);

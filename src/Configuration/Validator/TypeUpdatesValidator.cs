@@ -122,6 +122,7 @@ namespace APIUpdater.Framework.Configuration.Validator
 			VerifyMembers(source, target, mrr, new FieldVerifier(_context));
 			VerifyMembers(source, target, mrr, new PropertyVerifier(_context));
 			VerifyMembers(source, target, mrr, new MethodVerifier(_context));
+			VerifyMembers(source, target, mrr, new EventVerifier(_context));
 		}
 
 		private void VerifyMembers<T>(TypeDefinition source, TypeDefinition target, TypeReferenceUpdateConfig mrr, MemberVerifierBase<T> v) where T : class, IMemberDefinition

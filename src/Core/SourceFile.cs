@@ -1,0 +1,9 @@
+namespace APIUpdater.Framework.Core
+{
+    /// <summary>
+    /// A source file handed to and returned by an IScriptUpdater.
+    /// </summary>
+    public class SourceFile
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace APIUpdater.Framework.Core
+{
+    /// <summary>
+    /// The settings an IScriptUpdater runs with.
+    /// </summary>
+    public class UpdaterParameters
+    {
+    }
+}
