@@ -19,7 +19,7 @@ namespace APIUpdater.Framework.Configuration
         /// of a nested type, with optional "[assembly] ", namespace, generic arguments, array
         /// brackets, pointer and byref markers.
         /// </summary>
-        private static Regex typeRefRegex = new Regex(@"(?<type>^\*$)|(?:\[(?<assembly>[^\]]+)\]\s)?((?<namespace>[^$\:\[\<]+)\.)?(?:(?<is_nested>\/)?(?<type>[^\/\:<&\[\s]+))(?<generic_type_arguments><([^>]+|>(?=\s*[>,\[]))+>)?(\s*(?<arrays>\[[^\]]*\])+)?(?<is_pointer>\s*\*)?(?<is_byref>\s*&)?", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
+        private static Regex typeRefRegex = new Regex(@"(?<type>^\*$)|(?:\[(?<assembly>[^\]]+)\]\s)?((?<namespace>[^$\:\[\<]+)\.)?(?:(?<is_nested>\/)?(?<type>[^\/\:<&\[\s\*]+|\*))(?<generic_type_arguments><([^>]+|>(?=\s*[>,\[]))+>)?(\s*(?<arrays>\[[^\]]*\])+)?(?<is_pointer>\s*\*)?(?<is_byref>\s*&)?", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
         private static Regex nameRegex = new Regex(@"(?<name>^[^\<]+)(?<is_generic>\<(?:(?<gen_arg>[^,>]+),{0,1})+>)?", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
         private static Regex arraysDelimiters = new Regex(@"\[[^\[]*\]", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
         /// <summary>
