@@ -1,0 +1,52 @@
+using System;
+
+namespace Fixtures.Validation
+{
+    public class Members
+    {
+        public int Count;
+        public int Total;
+        internal int Hidden;
+
+        public virtual void Spin()
+        {
+        }
+
+        public void Run(int times)
+        {
+        }
+
+        public void Walk(int times)
+        {
+        }
+
+        public void Jog(string pace)
+        {
+        }
+    }
+
+    public class Source
+    {
+        public int Kept;
+        public int Dropped;
+        public int Size { get; set; }
+        public event EventHandler Clicked;
+        public event EventHandler Changed;
+
+        public class Inner
+        {
+        }
+    }
+
+    public class Target
+    {
+        public int Kept;
+        public string Size { get; set; }
+        public event Action Changed;
+    }
+
+    public class Same
+    {
+        public int Kept;
+    }
+}
