@@ -69,6 +69,8 @@ namespace APIUpdater.Framework.Tests
             Assert.Equal("System.String[]", Module.TypeSystem.String.WithSameTypeModifiersAs(intArray).FullName);
             Assert.True("Ns.Type".ParseType().MatchingCecil(intArray).IsArray);
             Assert.Equal("Ns.List`1<T>", "Ns.List<T>".ParseType().AsTypeReference(Module, Module).FullName);
+            Assert.Equal(new[] { "System.Int32" }, Module.ImportReference(typeof(List<int>[])).AsReferenceSpec().GenericArguments);
+            Assert.True(intArray.MakeByReferenceType().AsReferenceSpec().IsArray);
         }
 
         [Fact]

@@ -39,6 +39,15 @@ namespace APIUpdater.Framework.Tests
         }
 
         [Fact]
+        public void EqualSpecs_HashAlikeAndClonesKeepTheirShape()
+        {
+            var members = new HashSet<MemberReferenceSpec> { "Ns.Type::Run(int, string)".ParseMember() };
+
+            Assert.Contains("Ns.Type::Run(int, string)".ParseMember(), members);
+            Assert.Equal("Other.Type*".ParseType(), "Ns.Type*".ParseType().CloneWithNamespace("Other"));
+        }
+
+        [Fact]
         public void Exemption_IgnoresWhatAnyEntryMatches()
         {
             var exemption = new UpdateConfigurationExemption(new List<IEntityReference> { "Ns.Kept".ParseType(), "Ns.Type::*".ParseMember() });

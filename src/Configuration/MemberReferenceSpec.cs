@@ -215,9 +215,8 @@ namespace APIUpdater.Framework.Configuration
             int hashCode = DeclaringType.GetHashCode();
             hashCode = (hashCode * 397) ^ (MemberName != null ? MemberName.GetHashCode() : 0);
             hashCode = (hashCode * 397) ^ (ElementType != null ? ElementType.GetHashCode() : 0);
-            // Hashes the parameter collection by identity, so two equal specs with separate
-            // parameter lists can still hash differently.
-            hashCode = (hashCode * 397) ^ (ParameterTypes != null ? ParameterTypes.GetHashCode() : 0);
+            // Parameter types are hashed as a set, in line with Equals.
+            hashCode = (hashCode * 397) ^ (ParameterTypes != null ? ParameterTypes.Distinct().Aggregate(0, (h, p) => h ^ p.GetHashCode()) : 0);
             return hashCode;
         }
 

@@ -41,8 +41,9 @@ namespace APIUpdater.Framework.Configuration
 			Namespace = other.Namespace;
 			EntityName = other.EntityName;
 			IsArray = other.IsArray;
+			IsPointer = other.IsPointer;
+			IsRef = other.IsRef;
 			// The generic arguments are copied into a new list so the clone does not share it.
-			// IsPointer and IsRef are not carried over.
 			GenericArguments = other.GenericArguments == null ? new List<string>() : other.GenericArguments.ToList();
 			if(other.HasDeclaringType)
 				DeclaringType = new TypeReferenceSpec(other.DeclaringType);

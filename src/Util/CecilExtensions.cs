@@ -352,16 +352,16 @@ namespace APIUpdater.Framework.Util
 
 		public static TypeReferenceSpec AsReferenceSpec(this TypeReference self)
 		{
-			// Array, ref and pointer wrappers are unwrapped first, then reapplied around the
-			// element's spec, so int[] is described as int plus an array marker.
+			// Array, ref and pointer wrappers are unwrapped one level at a time, then reapplied
+			// around the element's spec, so int[] is described as int plus an array marker.
 			if (self.IsArray)
-				return self.GetElementType().AsReferenceSpec().MakeArray();
+				return ((TypeSpecification) self).ElementType.AsReferenceSpec().MakeArray();
 
 			if (self.IsByReference)
-				return self.GetElementType().AsReferenceSpec().MakeByReference();
+				return ((TypeSpecification) self).ElementType.AsReferenceSpec().MakeByReference();
 
 			if (self.IsPointer)
-				return self.GetElementType().AsReferenceSpec().MakePointer();
+				return ((TypeSpecification) self).ElementType.AsReferenceSpec().MakePointer();
 
 			var name = self.Name.RemoveILRankInformation();
 			var result = new TypeReferenceSpec(null, self.Namespace, name);
