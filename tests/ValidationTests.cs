@@ -30,7 +30,10 @@ namespace APIUpdater.Framework.Tests
             var validator = Validator(null,
                 new TypeReferenceUpdateConfig(Ns + "Same", Ns + "Target"),
                 new MemberReferenceReplacementConfig(Ns + "Members::Count", Ns + "Members::Total"),
-                new MemberReferenceReplacementConfig(Ns + "Members::Run(System.Int32)", Ns + "Members::Walk(System.Int32)"));
+                new MemberReferenceReplacementConfig(Ns + "Members::Run(System.Int32)", Ns + "Members::Walk(System.Int32)"),
+                new MemberReferenceReplacementConfig(Ns + "Members::Run(System.Int32)", Ns + "Members::Stroll<T>(System.Int32)"),
+                new MemberReferenceReplacementConfig(Ns + "Moved::Run(System.Int32)", Ns + "Members::Walk(System.Int32)"),
+                new TypeReferenceUpdateConfig(Ns + "Moved", Ns + "Target"));
 
             Assert.True(validator.IsValid());
             Assert.Empty(validator.InvalidEntries);
@@ -41,6 +44,7 @@ namespace APIUpdater.Framework.Tests
         [InlineData("Members::Spin()", "Members::Walk(System.Int32)", "Virtual/Abstract methods")]
         [InlineData("Members::Count", "Members::Hidden", "is less accessible than original")]
         [InlineData("Members::Run(System.Int32)", "Members::Jog(System.String)", "Signature of target method differs")]
+        [InlineData("Members::Run(System.Int32)", "Members::Spin()", "Signature of target method differs")]
         [InlineData("Members::Run(System.Int32)", "Members::Walk", "Do you mean Walk(*)")]
         public void MemberRule_IsReported(string source, string target, string expected)
         {
@@ -64,12 +68,22 @@ namespace APIUpdater.Framework.Tests
         }
 
         [Fact]
+        public void TypeRule_LeavesOutNonPublicProperties()
+        {
+            var validator = Validated(new TypeReferenceUpdateConfig(Ns + "Source", Ns + "Target"));
+
+            Assert.DoesNotContain(validator.InvalidEntries, e => e.Contains("Secret"));
+        }
+
+        [Fact]
         public void RuleWhoseResultIsAnotherRulesSource_IsTransitive()
         {
             var typeChain = Validated(new TypeReferenceUpdateConfig("Ns.A", "Ns.B"), new TypeReferenceUpdateConfig("Ns.B", "Ns.C"));
+            var laterTypeChain = Validated(new TypeReferenceUpdateConfig("Ns.B", "Ns.C"), new TypeReferenceUpdateConfig("Ns.A", "Ns.B"));
             var memberOnMovedType = Validated(new TypeReferenceUpdateConfig("Ns.A", "Ns.B"), new MemberReferenceReplacementConfig("Ns.B::X", "Ns.B::Y"));
 
             Assert.Contains(typeChain.InvalidEntries, e => e.Contains("Transitive configuration found:\nNs.A -> Ns.B -> Ns.C"));
+            Assert.Contains(laterTypeChain.InvalidEntries, e => e.Contains("Transitive configuration found:\nNs.A -> Ns.B -> Ns.C"));
             Assert.Contains(memberOnMovedType.InvalidEntries, e => e.Contains("Transitive configuration found:\nNs.A -> Ns.B -> * Ns.B::Y"));
         }
 

@@ -23,6 +23,17 @@ namespace Fixtures.Validation
         public void Jog(string pace)
         {
         }
+
+        public void Stroll<T>(int times)
+        {
+        }
+    }
+
+    public class Moved
+    {
+        public void Run(int times)
+        {
+        }
     }
 
     public class Source
@@ -32,6 +43,7 @@ namespace Fixtures.Validation
         public int Size { get; set; }
         public event EventHandler Clicked;
         public event EventHandler Changed;
+        private int Secret { get { return 0; } }
 
         public class Inner
         {

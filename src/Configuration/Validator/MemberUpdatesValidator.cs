@@ -128,9 +128,8 @@ namespace APIUpdater.Framework.Configuration.Validator
                     // compared directly when the source is not a property.
                     var method = source != null ? source.GetMethod : ResolveMember<MethodDefinition>(config.Source);
                     if (method == null) return;
-                    // Reads the target getter without a null check, so a target property with only
-                    // a setter throws.
-                    var isValidAssignment = !method.IsPublic || property.GetMethod.IsPublic;
+                    // A target property with only a setter is compared through its setter.
+                    var isValidAssignment = !method.IsPublic || (property.GetMethod ?? property.SetMethod).IsPublic;
                     if (!isValidAssignment)
                         invalidEntries.Add($"Target of update (property {FullTargetMemberNameFor(config)}) " +
                                    $"is less accessible than original ({source ?? (object)method}).");
@@ -247,9 +246,8 @@ namespace APIUpdater.Framework.Configuration.Validator
             for (var i = 0; i < sourceParameters.Count; i++)
             {
                 var currentType = _context.TypeFor(sourceParameters[i].ParameterType);
-                // Indexes target parameters by the source count; a target with fewer parameters
-                // throws here instead of reporting a mismatch.
-                if (currentType.FullName != tbcParameters[i].ParameterType.FullName)
+                // A target with fewer parameters is reported as a mismatch.
+                if (i >= tbcParameters.Count || currentType.FullName != tbcParameters[i].ParameterType.FullName)
                 {
                     invalidEntries.Add($"Signature of target method differs from original\n\tTarget:   {tbc}\n\tOriginal: {source}."); 
                     return false;
@@ -287,8 +285,8 @@ namespace APIUpdater.Framework.Configuration.Validator
         {
             var resolved = ResolveType(type);
             var candidates = resolved.AllMembers().OfType<MethodDefinition>();
-            // The generic-ness of the candidate must match the source's, not the target's.
-            return candidates.SingleOrDefault(m => m.Name == memberName && m.HasGenericParameters == config.Source.HasGenericArguments && ParametersMatches(m, config));
+            // The generic-ness of the candidate must match the target's.
+            return candidates.SingleOrDefault(m => m.Name == memberName && m.HasGenericParameters == config.Target.HasGenericArguments && ParametersMatches(m, config));
         }
 
 		MethodDefinition ResolveSourceMethod(MemberReferenceSpec memberReference)
@@ -316,9 +314,9 @@ namespace APIUpdater.Framework.Configuration.Validator
             var m = member.IsSimpleNameReplacement()
                 ? member.Source.DeclaringType
                 : member.Target.DeclaringType;
-            // A type replacement for the source's declaring type overrides the rule's own target
-            // type, so member rules follow type moves.
-            var type = _context.FindTypeReplacementFor(member.Source.DeclaringType);
+            // A type replacement for the type searched overrides it, so member rules follow type
+            // moves.
+            var type = _context.FindTypeReplacementFor(m);
             return type ?? m;
         }
 

@@ -33,10 +33,9 @@ namespace APIUpdater.Framework.Configuration.Validator
 
 		public override IEnumerable<PropertyDefinition> RelevantMembersFor(TypeDefinition type)
 		{
-			// A property is kept when at least one accessor is public or absent, so a property
-			// with a non-public getter and no setter still counts.
+			// A property is kept when at least one of its accessors is public.
 			return type.Properties
-				.Where(p => (IsPublicOrNull(p.GetMethod) || IsPublicOrNull(p.SetMethod)) && !p.IsSpecialName && !p.IsRuntimeSpecialName);
+				.Where(p => (IsPublic(p.GetMethod) || IsPublic(p.SetMethod)) && !p.IsSpecialName && !p.IsRuntimeSpecialName);
 		}
 
 		protected override MemberReferenceSpec ReferenceSpecFor(PropertyDefinition element)
@@ -44,9 +43,9 @@ namespace APIUpdater.Framework.Configuration.Validator
 			return element.AsReferenceSpec();
 		}
 
-		private bool IsPublicOrNull(MethodDefinition method)
+		private bool IsPublic(MethodDefinition method)
 		{
-			return method == null || method.IsPublic;
+			return method != null && method.IsPublic;
 		}
 
 		private string VerifyAccessor(PropertyDefinition expected, PropertyDefinition actual, Func<PropertyDefinition, MethodDefinition> accessorResolver)

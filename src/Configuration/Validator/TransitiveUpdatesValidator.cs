@@ -35,6 +35,8 @@ namespace APIUpdater.Framework.Configuration.Validator
 						// do not update the same type twice
 						if(!all[index].ForceUpdateRound && all[index].Updated.Matches(all[next].UntypedSource))
 							ReportTransitiveUpdateDetected(all[index], all[next]);
+						if(!all[next].ForceUpdateRound && all[next].Updated.Matches(all[index].UntypedSource))
+							ReportTransitiveUpdateDetected(all[next], all[index]);
 					}
 					else
 					{
