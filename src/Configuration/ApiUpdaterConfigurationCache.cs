@@ -10,17 +10,23 @@ namespace APIUpdater.Framework.Configuration;
 
 internal class ApiUpdaterConfigurationCache
 {
+    private static bool resolveHandlerAdded;
+
     public static ConfigurationProvider ReadFromCache(string pathToAssemblyWithAttr, string cacheRootPath)
     {
-        AppDomain.CurrentDomain.AssemblyResolve += (sender, arg) =>
+        if (!resolveHandlerAdded)
         {
-            if (arg.Name.Contains("APIUpdater.Framework"))
+            resolveHandlerAdded = true;
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, arg) =>
             {
-                return typeof(ApiUpdaterConfigurationCache).Assembly;
-            }
+                if (arg.Name.Contains("APIUpdater.Framework"))
+                {
+                    return typeof(ApiUpdaterConfigurationCache).Assembly;
+                }
 
-            return null;
-        };
+                return null;
+            };
+        }
         string cachedConfigurationFilePathFor =
             ApiUpdaterConfigurationCache.GetCachedConfigurationFilePathFor(pathToAssemblyWithAttr, cacheRootPath);
         FileInfo fi = new FileInfo(cachedConfigurationFilePathFor);
@@ -58,8 +64,9 @@ internal class ApiUpdaterConfigurationCache
             }
         }
         catch (Exception ex) when (
-            ex.GetType() == typeof(IOException) ||
-            ex.GetType() == typeof(SerializationException)
+            ex is IOException ||
+            ex is SerializationException ||
+            ex is OverflowException
         )
         {
             // The cache file can be invalid or if it fails to de-serialized.

@@ -65,7 +65,7 @@ namespace APIUpdater.Framework.Configuration
             var output =
                 ParseNamedArguments2(data, outputAssemblyRegex,
                     matches => matches.Cast<Match>().SelectMany(m => m.Groups["output_assembly"].Captures.Cast<Capture>()).Select((cap => cap.Value)))
-                .SingleOrDefault();
+                .LastOrDefault();
             var defines = Enumerable.Empty<string>();
             foreach (var responseFile in responseFiles)
             {
@@ -122,7 +122,7 @@ namespace APIUpdater.Framework.Configuration
                 .Select(g => new AssemblyReference
                 {
                     AssemblyPath = g.Key,
-                    Aliases = g.SkipWhile(string.IsNullOrEmpty).ToArray()
+                    Aliases = g.Where(alias => !string.IsNullOrEmpty(alias)).ToArray()
                 });
 
             return result;

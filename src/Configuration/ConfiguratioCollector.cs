@@ -105,9 +105,8 @@ namespace APIUpdater.Framework.Configuration
             // list are not taken as the separator.
             var memberNameEnd = Regex.Match(memberName, @".+\s+(?=\w)(?<MEMBERNAME>[^\(]+)\(").Groups["MEMBERNAME"];
 
-            // When the target has no type qualifier, the declaring type's short name, not its full
-            // name, is prepended.
-            return ReplaceMemberSeparator(memberName, member.DeclaringType.Name, memberNameEnd.Index + memberNameEnd.Length);
+            // When the target has no type qualifier, the declaring type's full name is prepended.
+            return ReplaceMemberSeparator(memberName, member.DeclaringType.FullName, memberNameEnd.Index + memberNameEnd.Length);
         }
 
         private static string ReplaceMemberSeparator(string memberName, string typeName, int start)

@@ -39,9 +39,8 @@ namespace APIUpdater.Framework.Configuration
             if (reportSourceInformation)
                 ReportSourcePathsInDebugMode(readParameters, pathToAssemblyWithAttr);
 
-            var assemblyWithAttr = AssemblyDefinition.ReadAssembly(pathToAssemblyWithAttr, readParameters);
-
-            CollectConfigurationFrom(assemblyWithAttr);
+            using (var assemblyWithAttr = AssemblyDefinition.ReadAssembly(pathToAssemblyWithAttr, readParameters))
+                CollectConfigurationFrom(assemblyWithAttr);
 
             // Assigned only after a successful read and collection, so a failing read leaves it
             // unset.

@@ -32,12 +32,7 @@ public class TextWriterLogger : IAPIUpdaterListener, IDisposable
 
         if (args != null && args.Length != 0)
         {
-            formattedMessage = string.Format(
-                message,
-                args
-                    .Select(a => a is string s ? EscapeCurlyBraces(s) : a)
-                    .ToArray()
-            );
+            formattedMessage = string.Format(message, args);
         }
 
         lock (messages)

@@ -8,7 +8,7 @@ namespace APIUpdater.Framework.Util
 	{
 		/// <summary>
 		/// Gives the parent's data, a space, then the instruction in braces. With no parent the
-		/// text starts with a space; non-instruction data gives just the prefix.
+		/// text is the instruction alone; non-instruction data gives just the prefix.
 		/// </summary>
 		public static string ReferenceSiteDetails(this Context context)
 		{
@@ -18,7 +18,7 @@ namespace APIUpdater.Framework.Util
 				prefix = context.Parent.Data + " ";
 			}
 			var instruction = context.Data as Instruction;
-			return instruction != null ? $"{prefix} {{{instruction}}}" : prefix;
+			return instruction != null ? $"{prefix}{{{instruction}}}" : prefix;
 		}
 	}
 }

@@ -16,7 +16,7 @@ public class EventComparer : MemberDefinitionComparerBase<EventDefinition>
 
     protected override bool SpecificValidation(EventDefinition target, EventDefinition source)
     {
-        bool shouldRemainValid = source.AddMethod == null || target.RemoveMethod != null;
+        bool shouldRemainValid = source.RemoveMethod == null || target.RemoveMethod != null;
         if (shouldRemainValid && source.AddMethod != null)
         {
             shouldRemainValid = target.AddMethod != null;

@@ -161,9 +161,8 @@ namespace APIUpdater.Framework.Configuration.Validator
 				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetEvent));
 			}
 
-			// The element type may match while the array-ness differs, so this check runs on its
-			// own and can add a second entry for the same pair.
-			if (elementType.IsArray ^ newElementType.IsArray)
+			// The element type may match while the array-ness differs, so this is checked too.
+			else if (elementType.IsArray ^ newElementType.IsArray)
 			{
 				// Switched from array to non-array or vice versa
 				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetEvent));
