@@ -160,7 +160,6 @@ namespace APIUpdater.Framework.Configuration.Validator
 				// used by the target!
 				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetEvent));
 			}
-
 			// The element type may match while the array-ness differs, so this is checked too.
 			else if (elementType.IsArray ^ newElementType.IsArray)
 			{
