@@ -63,7 +63,7 @@ namespace APIUpdater.Framework.Configuration
             var responseFiles = ParseNamedArguments(data, responseFileRegex, "response_file");
 
             var output =
-                ParseNamedArguments2(data, outputAssemblyRegex,
+                SelectFromMatchingLines(data, outputAssemblyRegex,
                     matches => matches.Cast<Match>().SelectMany(m => m.Groups["output_assembly"].Captures.Cast<Capture>()).Select((cap => cap.Value)))
                 .LastOrDefault();
             var defines = Enumerable.Empty<string>();
@@ -96,7 +96,7 @@ namespace APIUpdater.Framework.Configuration
 
         private static IEnumerable<AssemblyReference> ParseReferences(string data)
         {
-            var parseReferences = ParseNamedArguments2(data, referencesRegex, matches => {
+            var parseReferences = SelectFromMatchingLines(data, referencesRegex, matches => {
                 var results = new List<AssemblyReference>();
                 var references = matches.Cast<Match>().SelectMany(m => m.Groups["ref"].Captures.Cast<Capture>())
                     .Select(cap => cap.Value);
@@ -173,7 +173,7 @@ namespace APIUpdater.Framework.Configuration
         /// Same as ParseNamedArguments, but the caller's selector turns each line's matches into
         /// results.
         /// </summary>
-        private static IEnumerable<T> ParseNamedArguments2<T>(string data, Regex regex, System.Func<MatchCollection, IEnumerable<T>> selector)
+        private static IEnumerable<T> SelectFromMatchingLines<T>(string data, Regex regex, System.Func<MatchCollection, IEnumerable<T>> selector)
         {
             var parsedResults = new List<T>();
 

@@ -1,10 +1,10 @@
 namespace APIUpdater.Framework.Configuration
 {
-	/// <summary>
-	/// Marks an update whose result is a single typed reference.
-	/// </summary>
-	public interface IUpdateWithTarget<T> where T : IEntityReference
-	{
-		T Target { get; }
-	}
+    /// <summary>
+    /// Implemented by update steps that rewrite a reference to a new one.
+    /// </summary>
+    public interface IUpdateWithTarget
+    {
+        MemberReferenceSpec Target { get; }
+    }
 }
