@@ -83,7 +83,7 @@ namespace APIUpdater.Framework.Configuration
                 .Select(m => m.Groups["sourceFile"].Value.Trim().Unquote())
                 .Where(sf => !string.IsNullOrEmpty(sf));
 
-            var result = new CompilerResponseFile
+            return new CompilerResponseFile
             {
                 OutputAssemblyPath = output,
                 Defines = defines,
@@ -91,7 +91,6 @@ namespace APIUpdater.Framework.Configuration
                 SourceFiles = sources,
                 Unsafe = parsedUnsafeValue
             };
-            return result;
         }
 
         private static IEnumerable<AssemblyReference> ParseReferences(string data)
@@ -118,14 +117,12 @@ namespace APIUpdater.Framework.Configuration
             // References to the same path are merged, and their aliases are collected into one
             // entry.
             var groups = parseReferences.ToLookup(r => r.AssemblyPath, r => r.Aliases.Count > 0 ? r.Aliases[0] : string.Empty);
-            var result = groups
+            return groups
                 .Select(g => new AssemblyReference
                 {
                     AssemblyPath = g.Key,
                     Aliases = g.Where(alias => !string.IsNullOrEmpty(alias)).ToArray()
                 });
-
-            return result;
         }
 
         private static bool TryParseUnsafe(string data, out bool parsedValue)

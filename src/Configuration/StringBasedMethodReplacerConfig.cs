@@ -24,15 +24,10 @@ namespace APIUpdater.Framework.Configuration
         {
             get
             {
-                var declaringType = Source.DeclaringType;
-
-                var computedGenericArgs = new[] {"T"};
-
-                var parameterTypeReferenceSpecs = Array.Empty<TypeReferenceSpec>();
                 // The declaring type, name and element type are kept; only the generic and
                 // parameter parts change.
-                var updated = new MemberReferenceSpec(declaringType, Source.MemberName, Source.ElementType, true, parameterTypeReferenceSpecs);
-                updated.GenericArguments = computedGenericArgs;
+                var updated = new MemberReferenceSpec(Source.DeclaringType, Source.MemberName, Source.ElementType, true, Array.Empty<TypeReferenceSpec>());
+                updated.GenericArguments = new[] {"T"};
                 return updated;
             }
         }
