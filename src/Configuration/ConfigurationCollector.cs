@@ -208,10 +208,10 @@ namespace APIUpdater.Framework.Configuration
 
                 foreach (var instruction in methodDefinition.Body.Instructions)
                 {
-                    var sequencePont = methodDefinition.DebugInformation.GetSequencePoint(instruction);
+                    var sequencePoint = methodDefinition.DebugInformation.GetSequencePoint(instruction);
 
-                    if (sequencePont != null)
-                        return sequencePont.Document.Url;
+                    if (sequencePoint != null)
+                        return sequencePoint.Document.Url;
                 }
             }
 

@@ -240,7 +240,7 @@ namespace APIUpdater.Framework.Configuration
             if (IncludeInToString(ReferenceSubcomponent.MemberName, options, MemberName))
                 sb.AppendFormat("::{0}", MemberName);
 
-            if (IsSubcomponentSpecified(ReferenceSubcomponent.GenericParameters, options) && HasGenericArguments)
+            if (IsSubcomponentSpecified(options, ReferenceSubcomponent.GenericParameters) && HasGenericArguments)
                 sb.Append("<" + string.Join(",", GenericArguments) + ">");
 
             if ((options & ReferenceSubcomponent.ParameterTypes) > 0 && IsMethod)
@@ -250,7 +250,7 @@ namespace APIUpdater.Framework.Configuration
             return sb.ToString();
         }
 
-        private static bool IncludeInToString(ReferenceSubcomponent options, ReferenceSubcomponent optionToCheck, string memberToAppend)
+        private static bool IncludeInToString(ReferenceSubcomponent optionToCheck, ReferenceSubcomponent options, string memberToAppend)
         {
             return IsSubcomponentSpecified(options, optionToCheck) && !string.IsNullOrWhiteSpace(memberToAppend);
         }

@@ -236,11 +236,11 @@ namespace APIUpdater.Framework.Configuration
 
         private static IList<string> GenericArgumentsFrom(Match memberMatch)
         {
-            var gen_args_group = memberMatch.Groups["gen_arg"];
+            var genericArgumentsGroup = memberMatch.Groups["gen_arg"];
             // Returns an empty list rather than null when the member name has no "<...>" part.
-            if(!gen_args_group.Success || gen_args_group.Captures.Count == 0)
+            if(!genericArgumentsGroup.Success || genericArgumentsGroup.Captures.Count == 0)
                 return Array.Empty<string>();
-            return gen_args_group.Captures.OfType<Capture>().Select(c => c.Value.Trim()).ToList();
+            return genericArgumentsGroup.Captures.OfType<Capture>().Select(c => c.Value.Trim()).ToList();
         }
 
         /// <summary>

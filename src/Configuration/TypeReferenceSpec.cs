@@ -290,12 +290,12 @@ namespace APIUpdater.Framework.Configuration
 
 			sb.Append(EntityName);
 
-			if (HasGenericArguments && IsSubcomponentSpecified(TypeSubcomponent.GenericArguments, options))
+			if (HasGenericArguments && IsSubcomponentSpecified(options, TypeSubcomponent.GenericArguments))
 			{
 				sb.AppendFormat("<{0}>", string.Join(",", GenericArguments));
 			}
 
-			if (IsArray && IsSubcomponentSpecified(TypeSubcomponent.ArrayInfo, options))
+			if (IsArray && IsSubcomponentSpecified(options, TypeSubcomponent.ArrayInfo))
 			{
 				sb.Append("[]");
 			}
@@ -309,11 +309,7 @@ namespace APIUpdater.Framework.Configuration
 			sb.Append("/");
 		}
 
-		/// <summary>
-		/// The parameter names are swapped here, but the flag test is symmetric, so the result is
-		/// the same.
-		/// </summary>
-		private static bool IncludeInToString(TypeSubcomponent options, TypeSubcomponent optionToCheck, string memberToAppend) => IsSubcomponentSpecified(options, optionToCheck) && !string.IsNullOrWhiteSpace(memberToAppend);
+		private static bool IncludeInToString(TypeSubcomponent optionToCheck, TypeSubcomponent options, string memberToAppend) => IsSubcomponentSpecified(options, optionToCheck) && !string.IsNullOrWhiteSpace(memberToAppend);
 
 		private static bool IsSubcomponentSpecified(TypeSubcomponent options, TypeSubcomponent optionToCheck) => (options & optionToCheck) != 0;
 		

@@ -51,18 +51,18 @@ namespace APIUpdater.Framework.Util
 		/// FindMatch returns the first.
 		/// </summary>
 		[Conditional("DEBUG")]
-		static void Validate(IEnumerable<MemberReferenceReplacementConfig> candidates, MemberReferenceSpec tbf)
+		static void Validate(IEnumerable<MemberReferenceReplacementConfig> candidates, MemberReferenceSpec toBeFound)
 		{
 			var candidatesCount = candidates.Count();
 			if (candidatesCount <= 1)
 				return;
 
-			var wildcardsCount = candidates.Count(c => !c.Target.IsWildcard(MemberReferenceSpec.ReferenceSubcomponent.MemberName));
-			if (candidatesCount > 2 || wildcardsCount > 1)
-				throw new System.Exception($"Multiple configurations ({candidatesCount}) matched {tbf}:\n{candidates.Aggregate("", (acc, curr) => acc + "\n" + curr)}");
+			var nonWildcardsCount = candidates.Count(c => !c.Target.IsWildcard(MemberReferenceSpec.ReferenceSubcomponent.MemberName));
+			if (candidatesCount > 2 || nonWildcardsCount > 1)
+				throw new System.Exception($"Multiple configurations ({candidatesCount}) matched {toBeFound}:\n{candidates.Aggregate("", (acc, curr) => acc + "\n" + curr)}");
 
 			if (candidates.First().Target.IsWildcard(MemberReferenceSpec.ReferenceSubcomponent.MemberName))
-				throw new System.Exception($"Wildcard match found instead a more specific one while looking for {tbf}:\n{candidates.Aggregate("", (acc, curr) => acc + "\n" + curr)}");
+				throw new System.Exception($"Wildcard match found instead a more specific one while looking for {toBeFound}:\n{candidates.Aggregate("", (acc, curr) => acc + "\n" + curr)}");
 		}
 	}
 }

@@ -33,11 +33,11 @@ namespace APIUpdater.Framework.Configuration.Validator
 	            // Names must match exactly, which keeps the name-only hash code consistent with
 	            // Equals.
 	            if (x.Name != y.Name) return false;
-	            var ly = ElementTypeOf(x).AsReferenceSpec();
+	            var xElementType = ElementTypeOf(x).AsReferenceSpec();
 	            // Maps y's type the way an updated reference would see it, so a source field of a
 	            // replaced type can still equal its target field.
-	            var ry = replacementResolver(ElementTypeOf(y));
-	            if (!ly.Matches(ry)) return false;
+	            var mappedYElementType = replacementResolver(ElementTypeOf(y));
+	            if (!xElementType.Matches(mappedYElementType)) return false;
 	            // Derived comparers add checks here; the base accepts once name and type agree.
 	            return SpecificValidation(x,y);
 	        }

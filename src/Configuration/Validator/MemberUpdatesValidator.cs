@@ -176,10 +176,10 @@ namespace APIUpdater.Framework.Configuration.Validator
                 config.UpdaterType);
             var resolvedSuccessfully = TryVerifyMethod(methodified);
             if (!resolvedSuccessfully.HasValue) return false;
-            var geq = methodified.Target.HasGenericArguments
+            var genericArgumentList = methodified.Target.HasGenericArguments
                 ? "<" + string.Join(",", methodified.Target.GenericArguments) + ">"
                 : string.Empty;
-            invalidEntries.Add($"Target of update implies a property/field but no property/field named `{config.Target.MemberName}{geq}` was found. Do you mean {config.Target.MemberName}{geq}(*) ? (Configuration: {config})");
+            invalidEntries.Add($"Target of update implies a property/field but no property/field named `{config.Target.MemberName}{genericArgumentList}` was found. Do you mean {config.Target.MemberName}{genericArgumentList}(*) ? (Configuration: {config})");
             return true;
         }
 

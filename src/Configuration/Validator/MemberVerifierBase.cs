@@ -140,11 +140,11 @@ namespace APIUpdater.Framework.Configuration.Validator
 		/// </summary>
 		private void CheckElementType(TypeDefinition target, T memberWithIssues, MemberDefinitionComparerBase<T> comparer, MemberReferenceReplacementConfig configuredReplacement)
 		{
-			// We need to check whether the event on the new target has the new
+			// We need to check whether the member on the new target has the new
 			// type
-			var targetEvent = FindBestReplacementCandidate(target, configuredReplacement.Target);
-			if (targetEvent == null)
-				return; // No event on other side, meaning there's probably a _configured_ removal here, no error
+			var targetMember = FindBestReplacementCandidate(target, configuredReplacement.Target);
+			if (targetMember == null)
+				return; // No member on other side, meaning there's probably a _configured_ removal here, no error
 
 			var elementType = ElementTypeOf(memberWithIssues);
 			var elementTypeSpec = elementType.GetElementType().AsReferenceSpec();
@@ -153,18 +153,18 @@ namespace APIUpdater.Framework.Configuration.Validator
 			// expected to use the new type.
 			elementTypeSpec = _context.FindTypeReplacementFor(elementTypeSpec) ?? elementTypeSpec;
 
-			var newElementType = ElementTypeOf(targetEvent);
+			var newElementType = ElementTypeOf(targetMember);
 			if (!elementTypeSpec.Matches(newElementType.GetElementType().AsReferenceSpec()))
 			{
-				// The configured target for the event has a different type than is currently
+				// The configured target for the member has a different type than is currently
 				// used by the target!
-				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetEvent));
+				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetMember));
 			}
 			// The element type may match while the array-ness differs, so this is checked too.
 			else if (elementType.IsArray ^ newElementType.IsArray)
 			{
 				// Switched from array to non-array or vice versa
-				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetEvent));
+				Mismatching.Add(new Tuple<T, T>(memberWithIssues, targetMember));
 			}
 		}
 

@@ -115,30 +115,30 @@ namespace APIUpdater.Framework.Configuration.Validator
 			}
 		}
 
-		private void VerifyTypeMembers(TypeDefinition source, TypeDefinition target, TypeReferenceUpdateConfig mrr)
+		private void VerifyTypeMembers(TypeDefinition source, TypeDefinition target, TypeReferenceUpdateConfig trr)
 		{
 			// A new verifier per member kind, so Missing and Mismatching hold only this type
 			// pair's results.
-			VerifyMembers(source, target, mrr, new FieldVerifier(_context));
-			VerifyMembers(source, target, mrr, new PropertyVerifier(_context));
-			VerifyMembers(source, target, mrr, new MethodVerifier(_context));
-			VerifyMembers(source, target, mrr, new EventVerifier(_context));
+			VerifyMembers(source, target, trr, new FieldVerifier(_context));
+			VerifyMembers(source, target, trr, new PropertyVerifier(_context));
+			VerifyMembers(source, target, trr, new MethodVerifier(_context));
+			VerifyMembers(source, target, trr, new EventVerifier(_context));
 		}
 
-		private void VerifyMembers<T>(TypeDefinition source, TypeDefinition target, TypeReferenceUpdateConfig mrr, MemberVerifierBase<T> v) where T : class, IMemberDefinition
+		private void VerifyMembers<T>(TypeDefinition source, TypeDefinition target, TypeReferenceUpdateConfig trr, MemberVerifierBase<T> v) where T : class, IMemberDefinition
 		{
 			v.Verify(source, target, _config);
 
 			if(v.Missing.Any())
 			{
-				var opError = String.Join("\n", v.Missing.Select(curr => String.Format("{0} | Configuration = {1}", v.MissingDescriptionFor(target, curr, _context.TypeFor(v.ElementTypeOf(curr))), mrr)));
+				var opError = String.Join("\n", v.Missing.Select(curr => String.Format("{0} | Configuration = {1}", v.MissingDescriptionFor(target, curr, _context.TypeFor(v.ElementTypeOf(curr))), trr)));
 				// All findings of one member kind join into one entry with a trailing newline.
 				_invalidEntries.Add(opError + "\n");
 			}
 
 			if(v.Mismatching.Any())
 			{
-				var opError = String.Join("\n", v.Mismatching.Select(curr => String.Format("{0} | Configuration = {1}", v.MismatchDescriptionFor(curr.Item1, curr.Item2), mrr)));
+				var opError = String.Join("\n", v.Mismatching.Select(curr => String.Format("{0} | Configuration = {1}", v.MismatchDescriptionFor(curr.Item1, curr.Item2), trr)));
 				_invalidEntries.Add(opError + "\n");
 			}
 		}

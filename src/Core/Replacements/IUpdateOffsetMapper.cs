@@ -7,6 +7,6 @@ namespace APIUpdater.Framework.Core.Replacements
 	{
 		void Add(int line, int column, int displacement, SourcePosition end = default(SourcePosition));
 		void OffsetLastBy(int amount);
-		int Map(SourcePosition tbm, bool inclusive = true, bool mayFail = false);
+		int Map(SourcePosition toBeMapped, bool inclusive = true, bool mayFail = false);
 	}
 }

@@ -32,27 +32,27 @@ namespace APIUpdater.Framework.Core.Replacements
             sortRequired = true;
         }
 
-        public int Map(SourcePosition tbm, bool inclusive, bool mayFail)
+        public int Map(SourcePosition toBeMapped, bool inclusive, bool mayFail)
         {
             SortRelocationsAsNeeded();
 
-            var offset = doc.GetOffset(tbm.Line, tbm.Column, mayFail);
-            var offsetForTbm = offset;
+            var offset = doc.GetOffset(toBeMapped.Line, toBeMapped.Column, mayFail);
+            var mappedOffset = offset;
             // An offset is shifted by every relocation whose range contains it; when not
             // inclusive, an offset exactly at a relocation's start is left unshifted.
-            Func<RelocationInfo, bool> f = ri => offset < ri.startOffset || offset > ri.endOffset;
+            Func<RelocationInfo, bool> leavesOffsetUnshifted = ri => offset < ri.startOffset || offset > ri.endOffset;
             if (!inclusive)
-                f = ri => offset <= ri.startOffset || offset > ri.endOffset;
+                leavesOffsetUnshifted = ri => offset <= ri.startOffset || offset > ri.endOffset;
 
             foreach (var reloc in relocation)
             {
-                if (f(reloc))
+                if (leavesOffsetUnshifted(reloc))
                     continue;
 
                 // Displacements add up: two containing edits of +3 and -1 move offset 10 to 12.
-                offsetForTbm += reloc.displacement;
+                mappedOffset += reloc.displacement;
             }
-            return offsetForTbm;
+            return mappedOffset;
         }
 
         private void SortRelocationsAsNeeded()

@@ -86,9 +86,9 @@ namespace APIUpdater.Framework.Core.Replacements
 	    [Conditional("DEBUG")]
 	    private void DumpReplacements(IEnumerable<SourceUpdate> updatesInReverseOrder)
 	    {
-            foreach (var updateTemp in updatesInReverseOrder)
+            foreach (var update in updatesInReverseOrder)
             {
-                m_Logger.Log(LogLevel.Debug, string.Format("\t{0}", updateTemp));
+                m_Logger.Log(LogLevel.Debug, string.Format("\t{0}", update));
             }
 	    }
 	}
