@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
 using Mono.Cecil;
 
 namespace APIUpdater.Framework.Log;
@@ -85,10 +83,5 @@ public class TextWriterLogger : IAPIUpdaterListener, IDisposable
         }
 
         return true;
-    }
-
-    internal static string EscapeCurlyBraces(string value)
-    {
-        return Regex.Replace(Regex.Replace(value, "\\{", "{{"), "\\}", "}}");
     }
 }
